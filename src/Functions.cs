@@ -142,7 +142,7 @@ internal static class Functions
     /// <summary>
     /// Each 0x10 0x10 pair loses one byte, changing the list in place.
     /// </summary>
-    internal static void RemoveDoubleTens(IList<byte> message)
+    internal static void RemoveDoubleTens(this IList<byte> message)
     {
         //We'll need this "cursor" to specify where to start looking for the pattern in each cycle.
         int cursor = 0;
