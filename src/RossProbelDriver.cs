@@ -308,13 +308,14 @@ namespace MelreRex
                 return;
             }
 
-            // Destinations in the dump are numbered from 1, so loop index i maps to destination i
-            // plus 1.
+            // Each dump message carries its own zero-based first destination, so tally i belongs
+            // to destination firstDestination plus i plus 1.
             var firstDestination = (ushort) message.ElementAt(4);
             var numberDestinations = (ushort) message.ElementAt(2);
             for (int i = 0; i < numberDestinations; i++)
             {
-                var currentOffset = firstDestination + i * 2;
+                var currentOffset = i * 2;
+                var destination = firstDestination + i + 1;
                 if (currentOffset + 6 >= message.Count)
                 {
                     return;
@@ -323,7 +324,7 @@ namespace MelreRex
                 // Router source numbers are zero-based on the wire; adding 1 matches the list ids,
                 // where 0 is blank.
                 var sourceByte = message.ElementAt(currentOffset + 6) + 1;
-                if (i + 1 >= Destinations.Count)
+                if (destination >= Destinations.Count)
                 {
                     return;
                 }
@@ -339,13 +340,13 @@ namespace MelreRex
                     return;
                 }
 
-                ClassLogger.Debug("  --New Route Source:[{Name}] Destination:[{Id}] ]", sourceByte, i + 1);
-                Destinations[i + 1].CurrentSource = (ushort) sourceByte;
+                ClassLogger.Debug("  --New Route Source:[{Name}] Destination:[{Id}] ]", sourceByte, destination);
+                Destinations[destination].CurrentSource = (ushort) sourceByte;
                 DestinationChanged?.Invoke(this, new DestinationChangedEventArgs
                 {
-                    Name = Destinations[i + 1].Name,
-                    Id = Destinations[i + 1].Id,
-                    CurrentSource = Destinations[i + 1].CurrentSource
+                    Name = Destinations[destination].Name,
+                    Id = Destinations[destination].Id,
+                    CurrentSource = Destinations[destination].CurrentSource
                 });
             }
         }
@@ -619,8 +620,7 @@ namespace MelreRex
                 return false;
             }
 
-            // Destination 0 always passes this check.
-            if (destination != 0 && destination > MaximumDestinations)
+            if (destination == 0 || destination > MaximumDestinations)
             {
                 ClassLogger.Error("Destination {Destination} is outside the MaximumDestinations range of {MaximumDestinations}", destination, MaximumDestinations);
                 return false;

@@ -14,9 +14,9 @@ public class RossProbelDriverTests
     private static void WaitFor(Func<bool> condition) => Assert.True(SpinWait.SpinUntil(condition, 5000));
 
     /// <summary>Joins the driver to the router as the example does and waits for the last source name.</summary>
-    private RossProbelDriver Register(StandInRouter router)
+    private RossProbelDriver Register(StandInRouter router, ushort maximum = 16)
     {
-        var driver = new RossProbelDriver(router);
+        var driver = new RossProbelDriver(router) { MaximumSources = maximum, MaximumDestinations = maximum };
         driver.DestinationChanged += (_, e) => { lock (_destinationEvents) _destinationEvents.Add(e); };
         driver.SourceChanged += (_, e) => { lock (_sourceEvents) _sourceEvents.Add(e); };
         driver.Register();
@@ -46,6 +46,21 @@ public class RossProbelDriverTests
         }
         Assert.Contains(_destinationEvents, e => e.Id == 16 && e.Name == "Monitor 16");
         Assert.Equal(16, _sourceEvents.Count);
+    }
+
+    [Fact]
+    public void TallyDumpsPastTheFirstSixtyFourDestinationsSync()
+    {
+        var router = new StandInRouter(Names("Camera", 100), Names("Monitor", 100));
+        for (int d = 1; d <= 100; d++)
+        {
+            router.Take(d, d);
+        }
+        var driver = Register(router, 100);
+
+        // Source 17 is the blanking source, stored as 0.
+        Assert.Equal(Enumerable.Range(1, 100).Select(d => d == 17 ? 0 : d),
+            driver.Destinations.Skip(1).Select(d => (int) d.CurrentSource));
     }
 
     [Fact]
@@ -81,6 +96,7 @@ public class RossProbelDriverTests
 
         Assert.False(await driver.Route(17, 1));
         Assert.False(await driver.Route(1, 17));
+        Assert.False(await driver.Route(1, 0));
         Assert.Empty(SentSince(router, start));
     }
 
