@@ -27,7 +27,7 @@ public class StandInRouter : IDorrorelCommunication
     public event EventHandler<ConnectionChangedEventArgs> ConnectionChanged;
     public bool IsConnected { get; private set; }
 
-    /// <summary>Every byte the driver sent, in order.</summary>
+    /// <summary>Every byte the driver sent, in order; lock it to read while the driver runs.</summary>
     public List<byte> Received { get; } = new List<byte>();
 
     public void Connect() => SetConnected(true);
@@ -44,7 +44,10 @@ public class StandInRouter : IDorrorelCommunication
     {
         lock (_lineLock)
         {
-            Received.AddRange(data);
+            lock (Received)
+            {
+                Received.AddRange(data);
+            }
             foreach (var frame in Frames(data))
             {
                 Answer(frame);
