@@ -22,6 +22,8 @@ internal static class Functions
 
     internal static IEnumerable<byte> GetRoutingMessage(ushort source, ushort destination, ushort level)
     {
+        // Each source or destination number is sent as number minus 1, so 17 goes out as 0x10 and
+        // CalculateMessage doubles it.
         var match = CalculateMessage(new[]
         {
             CONNECT_COMMAND,
@@ -30,21 +32,6 @@ internal static class Functions
             (byte)(destination - 1),
             (byte)(source - 1),
         }).ToList();
-
-        // Each source or destination number is sent as number minus 1, so 17 goes out as 0x10 and
-        // must be doubled. The source byte sits at index 6 (after 2 start bytes, command, level,
-        // 0x00 and destination), so inserting there produces 0x10 0x10.
-        if (source - 1 == 16)//Source 17 ends up on the scape sequence so we need to insert a 0x10 on that spot (17).
-        {
-            match.Insert(6, 0x10);
-        }
-
-        // This runs after the source insert because index 5 is lower than 6. Inserting here first
-        // would move the source byte to index 7.
-        if (destination - 1 == 16)//Same with destination
-        {
-            match.Insert(5, 0x10);
-        }
 
         return match;
     }
@@ -57,7 +44,7 @@ internal static class Functions
         });
 
     /// <summary>
-    /// Destination 17 goes out as 0x10 and gets a second 0x10 right after it, at index 6.
+    /// Destination 17 goes out as 0x10, which CalculateMessage doubles.
     /// </summary>
     internal static IEnumerable<byte> GetInterrogateDestinationCrosspointMessage(ushort destination, ushort level)
     {
@@ -68,11 +55,6 @@ internal static class Functions
             (byte)0x00,
             (byte)(destination - 1),
         }).ToList();
-
-        if (destination - 1 == 16)//Destination 17 ends up on the scape sequence so we need to insert a 0x10 on that spot (17).
-        {
-            match.Insert(6, 0x10);
-        }
 
         return match;
     }
@@ -94,7 +76,7 @@ internal static class Functions
     /// <summary>
     /// Frame layout: start, payload, payload count, checksum, end. For example, payload {02 00 00
     /// 04 02} gives count 05, and the byte sum 0x0D gives checksum 0xF3: 10 02 02 00 00 04 02 05 F3
-    /// 10 03.
+    /// 10 03. Every 0x10 between start and end goes out doubled.
     /// </summary>
     private static IEnumerable<byte> CalculateMessage(IEnumerable<byte> payload)
     {
@@ -108,7 +90,7 @@ internal static class Functions
         var startOfMessage = START_OF_MESSAGE.ToList();
         var endOfMessage = END_OF_MESSAGE.ToList();
 
-        return startOfMessage.Concat(lenAndData).Concat(checksumValue).Concat(endOfMessage);
+        return startOfMessage.Concat(lenAndData.Concat(checksumValue).SelectMany(b => b == 0x10 ? SCAPE_SEQUENCE : new[] { b })).Concat(endOfMessage);
     }
 
     /// <summary>
@@ -177,8 +159,14 @@ internal static class Functions
 
         do
         {
-            //We found the pattern we are looking for if the bytes that preceds it are not the escape sequence, i.e. not 0x10 0x10.
-            if (message[eotPosition - 1] != 0x10)
+            //We found the pattern we are looking for if an even number of 0x10 precede it, i.e. only whole escape sequences 0x10 0x10.
+            var tens = 0;
+            while (eotPosition - tens > 0 && message[eotPosition - tens - 1] == 0x10)
+            {
+                tens++;
+            }
+
+            if (tens % 2 == 0)
             {
                 return eotPosition;
             }

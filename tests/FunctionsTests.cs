@@ -10,10 +10,15 @@ public class FunctionsTests
     }
 
     [Fact]
-    public void SourceAndDestinationSeventeenGoOutDoubled()
+    public void EveryTenInAFrameGoesOutDoubled()
     {
         Assert.Equal(new byte[] { 0x10, 0x02, 0x02, 0x00, 0x00, 0x10, 0x10, 0x10, 0x10, 0x05, 0xD9, 0x10, 0x03 },
             Functions.GetRoutingMessage(17, 17, 1));
+        // Checksum 0x10, then level 17.
+        Assert.Equal(new byte[] { 0x10, 0x02, 0x02, 0x00, 0x00, 0x74, 0x75, 0x05, 0x10, 0x10, 0x10, 0x03 },
+            Functions.GetRoutingMessage(118, 117, 1));
+        Assert.Equal(new byte[] { 0x10, 0x02, 0x15, 0x10, 0x10, 0x02, 0xD9, 0x10, 0x03 },
+            Functions.GetInterrogateAllCrosspointsMessage(17));
     }
 
     [Theory]
@@ -39,5 +44,9 @@ public class FunctionsTests
     {
         var message = new List<byte> { 0x02, 0x10, 0x10, 0x03, 0x05, 0xE6, 0x10, 0x03 };
         Assert.Equal(6, Functions.GetDelimiterPosition(message, Functions.END_OF_MESSAGE));
+
+        // An escaped 0x10 as the last byte leaves three 0x10 before the 03.
+        message = new List<byte> { 0x04, 0x00, 0x00, 0x73, 0x74, 0x05, 0x10, 0x10, 0x10, 0x03 };
+        Assert.Equal(8, Functions.GetDelimiterPosition(message, Functions.END_OF_MESSAGE));
     }
 }
