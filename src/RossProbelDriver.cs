@@ -179,19 +179,25 @@ namespace MelreRex
         {
             ClassLogger.Verbose("Received Data: [{Data}]", dataReceived.ByteArray.ByteArrayToMixAscii());
 
-            _buffer.AddRange(dataReceived.ByteArray);
+            lock (_buffer)
+            {
+                _buffer.AddRange(dataReceived.ByteArray);
+            }
 
             // Counts how many bytes were consumed from the start of the snapshot, so only those
             // are dropped from the shared buffer.
             var lastByte = 0;
             // Parsing runs off the receive thread; the lock keeps chunks from being parsed at the
-            // same time. The buffer itself is appended outside the lock.
+            // same time. The buffer itself is appended, copied and trimmed under its own lock.
             Task.Run(() =>
             {
                 lock (_receiveProcessLock)
                 {
                     var bytesToParse = new List<byte>();
-                    bytesToParse.AddRange(_buffer);
+                    lock (_buffer)
+                    {
+                        bytesToParse.AddRange(_buffer);
+                    }
                     if (bytesToParse.Count == 0)
                     {
                         return;
@@ -203,13 +209,18 @@ namespace MelreRex
                     do
                     {
                         foundMessage = false;
+                        // Zero length means no complete framed message yet; the rest waits for
+                        // more data.
+                        var (commandLength, commandBytes) = GetCommand(bytesToParse);
+                        // An ACK or NAK after a complete framed message waits until that message
+                        // is handled.
                         var ackPos = Functions.GetDelimiterPosition(bytesToParse, Functions.ACK);
-                        if (ackPos >= 0)
+                        if (ackPos >= 0 && (commandLength == 0 || ackPos < commandLength))
                         {
                             ClassLogger.Debug("Processing ACK: {Ack}", Functions.ACK.ByteArrayToMixAscii());
                             ResponseReceived?.Invoke(this, true);
-                            // Drops everything up to and including the two-byte ACK, so bytes
-                            // before it are discarded too.
+                            // Drops everything up to and including the two-byte ACK, so stray
+                            // bytes before it are discarded too.
                             bytesToParse.RemoveRange(0, ackPos + 2);
                             foundMessage = true;
                             lastByte += ackPos + 2;
@@ -218,7 +229,7 @@ namespace MelreRex
 
 
                         var nakPos = Functions.GetDelimiterPosition(bytesToParse, Functions.NAK);
-                        if (nakPos >= 0)
+                        if (nakPos >= 0 && (commandLength == 0 || nakPos < commandLength))
                         {
                             ClassLogger.Debug("Processing NAK: {Nak}", Functions.NAK.ByteArrayToMixAscii());
                             ResponseReceived?.Invoke(this, false);
@@ -227,9 +238,6 @@ namespace MelreRex
                             lastByte += nakPos + 2;
                             continue;
                         }
-                        // Zero length means no complete framed message yet; the rest waits for
-                        // more data.
-                        var (commandLength, commandBytes) = GetCommand(bytesToParse);
                         if (commandLength > 0)
                         {
                             ProcessMessage(commandBytes);
@@ -243,7 +251,10 @@ namespace MelreRex
                     } while (foundMessage && bytesToParse.Count > 0);
                     // Leftover partial bytes stay buffered and are joined with the next received
                     // chunk.
-                    _buffer.RemoveRange(0, lastByte);
+                    lock (_buffer)
+                    {
+                        _buffer.RemoveRange(0, lastByte);
+                    }
                 }
             });
         }
@@ -256,7 +267,9 @@ namespace MelreRex
         {
             var bytesList = message.ToList();
             var startOfMessage = Functions.GetDelimiterPosition(bytesList, Functions.START_OF_MESSAGE);
-            var endOfMessage = Functions.GetDelimiterPosition(bytesList, Functions.END_OF_MESSAGE);
+            // The end is searched from the start, so stray bytes before the start, an end
+            // delimiter among them, are consumed with the message.
+            var endOfMessage = startOfMessage < 0 ? -1 : startOfMessage + Functions.GetDelimiterPosition(bytesList.GetRange(startOfMessage, bytesList.Count - startOfMessage), Functions.END_OF_MESSAGE);
             if (startOfMessage < 0 || endOfMessage < 0 || endOfMessage < startOfMessage)
             {
                 return (0, new List<byte>());
@@ -521,6 +534,7 @@ namespace MelreRex
                 if (_messageTransmitCancelled.Token.IsCancellationRequested)
                 {
                     ClassLogger.Verbose("Disconnection Detected. Flushing Pending Messages");
+                    _messageInProgress.Release();
                     return false;
                 }
             }
@@ -536,7 +550,7 @@ namespace MelreRex
             var timeout = new TaskCompletionSource<bool>();
             var cancelledMessage = new TaskCompletionSource<bool>();
             timeoutToken.Token.Register(() => { timeout.SetResult(true); });
-            _messageTransmitCancelled.Token.Register(() => { cancelledMessage.SetResult(true); });
+            using var cancelledRegistration = _messageTransmitCancelled.Token.Register(() => { cancelledMessage.SetResult(true); });
             void MessageReceivedHandler(object sender, bool e)
             {
                 getMessageTask.SetResult(e);
@@ -589,6 +603,10 @@ namespace MelreRex
                 // Spaces commands by WaitBetweenMessages milliseconds while still holding the
                 // semaphore, so the next send waits.
                 await Task.Delay(WaitBetweenMessages, _messageTransmitCancelled.Token);
+            }
+            catch (OperationCanceledException)
+            {
+                return false;
             }
             finally
             {

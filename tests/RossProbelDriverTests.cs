@@ -112,15 +112,20 @@ public class RossProbelDriverTests
         router.Transmit(new byte[] { 0x10, 0x02, 0x04, 0x00, 0x00, 0x00, 0x05, 0x05, 0x00, 0x10, 0x03 });
         WaitFor(() => SentSince(router, start).SequenceEqual(new byte[] { 0x10, 0x15 }));
 
+        // The tail of a lost frame, then CONNECTED for destination 1 from source 9 and an ACK in one chunk.
+        router.Transmit(new byte[] { 0x05, 0x10, 0x03 });
+        router.Transmit(new byte[] { 0x10, 0x02, 0x04, 0x00, 0x00, 0x00, 0x08, 0x05, 0xEF, 0x10, 0x03, 0x10, 0x06 });
+        WaitFor(() => driver.Destinations[1].CurrentSource == 9);
+
         router.Take(7, 1);
         router.Take(7, 1);
         router.Take(8, 1);
         WaitFor(() => driver.Destinations[1].CurrentSource == 8);
 
         lock (_destinationEvents)
-            Assert.Equal(new[] { (1, 7), (1, 8) }, _destinationEvents.Select(e => ((int) e.Id, (int) e.CurrentSource)));
-        WaitFor(() => SentSince(router, start).Length == 8);
-        Assert.Equal(new byte[] { 0x10, 0x15, 0x10, 0x06, 0x10, 0x06, 0x10, 0x06 }, SentSince(router, start));
+            Assert.Equal(new[] { (1, 9), (1, 7), (1, 8) }, _destinationEvents.Select(e => ((int) e.Id, (int) e.CurrentSource)));
+        WaitFor(() => SentSince(router, start).Length == 10);
+        Assert.Equal(new byte[] { 0x10, 0x15, 0x10, 0x06, 0x10, 0x06, 0x10, 0x06, 0x10, 0x06 }, SentSince(router, start));
     }
 
     [Fact]
@@ -198,6 +203,15 @@ public class RossProbelDriverTests
         Assert.Same(both, await Task.WhenAny(both, Task.Delay(500)));
         Assert.False(await waiting);
         Assert.False(await queued);
+
+        // Dropped while spacing after an ACK.
+        var acked = new Line { Answer = new byte[] { 0x10, 0x06 } };
+        driver = new RossProbelDriver(acked) { WaitBetweenMessages = 2000 };
+        driver.Register();
+        var spacing = driver.Route(1, 1);
+        await Task.Delay(300);
+        acked.Disconnect();
+        Assert.False(await spacing);
     }
 
     [Fact]
