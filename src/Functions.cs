@@ -9,7 +9,7 @@ internal static class Functions
 
     internal static readonly byte[] END_OF_MESSAGE = { 0x10, 0x03 };
 
-    internal static readonly byte[] SCAPE_SEQUENCE = { 0x10, 0x10 };
+    internal static readonly byte[] ESCAPE_SEQUENCE = { 0x10, 0x10 };
 
     internal static readonly byte[] ACK = { 0x10, 0x06 };
     internal static readonly byte[] NAK = { 0x10, 0x15 };
@@ -24,16 +24,14 @@ internal static class Functions
     {
         // Each source or destination number is sent as number minus 1, so 17 goes out as 0x10 and
         // CalculateMessage doubles it.
-        var match = CalculateMessage(new[]
+        return CalculateMessage(new[]
         {
             CONNECT_COMMAND,
             (byte)(level - 1),
             (byte)0x00,
             (byte)(destination - 1),
             (byte)(source - 1),
-        }).ToList();
-
-        return match;
+        });
     }
 
     internal static IEnumerable<byte> GetInterrogateAllCrosspointsMessage(ushort level) =>
@@ -48,15 +46,13 @@ internal static class Functions
     /// </summary>
     internal static IEnumerable<byte> GetInterrogateDestinationCrosspointMessage(ushort destination, ushort level)
     {
-        var match = CalculateMessage(new[]
+        return CalculateMessage(new[]
         {
             INTERROGATE_DESTINATION_CROSSPOINT_COMMAND,
             (byte)(level - 1),
             (byte)0x00,
             (byte)(destination - 1),
-        }).ToList();
-
-        return match;
+        });
     }
 
     internal static IEnumerable<byte> GetInterrogateAllSourceNamesMessage(ushort level) =>
@@ -87,10 +83,7 @@ internal static class Functions
         var lenAndData = list.Concat(quantityBytes).ToList();
         byte[] checksumValue = { CalculateCheckSum(lenAndData) };
 
-        var startOfMessage = START_OF_MESSAGE.ToList();
-        var endOfMessage = END_OF_MESSAGE.ToList();
-
-        return startOfMessage.Concat(lenAndData.Concat(checksumValue).SelectMany(b => b == 0x10 ? SCAPE_SEQUENCE : new[] { b })).Concat(endOfMessage);
+        return START_OF_MESSAGE.Concat(lenAndData.Concat(checksumValue).SelectMany(b => b == 0x10 ? ESCAPE_SEQUENCE : new[] { b })).Concat(END_OF_MESSAGE);
     }
 
     /// <summary>
@@ -132,7 +125,7 @@ internal static class Functions
         int position;
         do
         {
-            position = message.Skip(cursor).PatternAt(SCAPE_SEQUENCE);
+            position = message.Skip(cursor).PatternAt(ESCAPE_SEQUENCE);
 
             if (position >= 0)
             {
@@ -148,34 +141,34 @@ internal static class Functions
     internal static int GetDelimiterPosition(List<byte> message, byte[] delimiter)
     {
         int cursor = 0;
-        int eotPosition = message.PatternAt(cursor, delimiter);
+        int delimiterPosition = message.PatternAt(cursor, delimiter);
 
         //The pattern we are looking for has not been found, thus we return -1.
         //If position is 0 it means the pattern is at the beginning of the list, and as it is not preceeded by anything, it is not the pattern we are looking for.
-        if (eotPosition <= 0)
+        if (delimiterPosition <= 0)
         {
-            return eotPosition;
+            return delimiterPosition;
         }
 
         do
         {
             //We found the pattern we are looking for if an even number of 0x10 precede it, i.e. only whole escape sequences 0x10 0x10.
             var tens = 0;
-            while (eotPosition - tens > 0 && message[eotPosition - tens - 1] == 0x10)
+            while (delimiterPosition - tens > 0 && message[delimiterPosition - tens - 1] == 0x10)
             {
                 tens++;
             }
 
             if (tens % 2 == 0)
             {
-                return eotPosition;
+                return delimiterPosition;
             }
 
             // The 0x10 before this match was escaped data, so the search resumes after both
             // delimiter bytes.
-            cursor = eotPosition + 2;
-            eotPosition = message.PatternAt(cursor, delimiter);
-        } while (eotPosition >= 0);
+            cursor = delimiterPosition + 2;
+            delimiterPosition = message.PatternAt(cursor, delimiter);
+        } while (delimiterPosition >= 0);
 
         //If the pattern is not found.
         return -1;
