@@ -186,7 +186,7 @@ namespace MelreRex
 
             // Counts how many bytes were consumed from the start of the snapshot, so only those
             // are dropped from the shared buffer.
-            var lastByte = 0;
+            var bytesConsumed = 0;
             // Parsing runs off the receive thread; the lock keeps chunks from being parsed at the
             // same time. The buffer itself is appended, copied and trimmed under its own lock.
             Task.Run(() =>
@@ -223,7 +223,7 @@ namespace MelreRex
                             // bytes before it are discarded too.
                             bytesToParse.RemoveRange(0, ackPos + 2);
                             foundMessage = true;
-                            lastByte += ackPos + 2;
+                            bytesConsumed += ackPos + 2;
                             continue;
                         }
 
@@ -235,14 +235,14 @@ namespace MelreRex
                             ResponseReceived?.Invoke(this, false);
                             bytesToParse.RemoveRange(0, nakPos + 2);
                             foundMessage = true;
-                            lastByte += nakPos + 2;
+                            bytesConsumed += nakPos + 2;
                             continue;
                         }
                         if (commandLength > 0)
                         {
                             ProcessMessage(commandBytes);
                             bytesToParse.RemoveRange(0, commandLength);
-                            lastByte += commandLength;
+                            bytesConsumed += commandLength;
                             foundMessage = true;
 
                             continue;
@@ -253,7 +253,7 @@ namespace MelreRex
                     // chunk.
                     lock (_buffer)
                     {
-                        _buffer.RemoveRange(0, lastByte);
+                        _buffer.RemoveRange(0, bytesConsumed);
                     }
                 }
             });
@@ -336,7 +336,7 @@ namespace MelreRex
 
                 // Router source numbers are zero-based on the wire; adding 1 matches the list ids,
                 // where 0 is blank.
-                var sourceByte = message.ElementAt(currentOffset + 6) + 1;
+                var source = message.ElementAt(currentOffset + 6) + 1;
                 if (destination >= Destinations.Count)
                 {
                     return;
@@ -344,17 +344,17 @@ namespace MelreRex
 
                 // Compared after the plus one, so a wire byte of BlankingSource minus 1 is stored
                 // as source 0.
-                if (sourceByte == BlankingSource)
+                if (source == BlankingSource)
                 {
-                    sourceByte = 0;
+                    source = 0;
                 }
-                if (sourceByte >= Sources.Count)
+                if (source >= Sources.Count)
                 {
                     return;
                 }
 
-                ClassLogger.Debug("  --New Route Source:[{Name}] Destination:[{Id}] ]", sourceByte, destination);
-                Destinations[destination].CurrentSource = (ushort) sourceByte;
+                ClassLogger.Debug("  --New Route Source:[{Name}] Destination:[{Id}] ]", source, destination);
+                Destinations[destination].CurrentSource = (ushort) source;
                 DestinationChanged?.Invoke(this, new DestinationChangedEventArgs
                 {
                     Name = Destinations[destination].Name,
@@ -385,7 +385,7 @@ namespace MelreRex
                 }
 
                 var nameBytes = message.GetRange(i * 12 + 6, 12).ToArray();
-                var newName = System.Text.Encoding.GetEncoding("Latin1").GetString(nameBytes);
+                var newName = Encoding.GetEncoding("Latin1").GetString(nameBytes);
                 // Wire offsets are zero-based, so offset 0 with i 0 names destination 1.
                 var currentDestination = (ushort) (destinationOffset + i + 1);
                 if (currentDestination >= Destinations.Count)
@@ -424,7 +424,7 @@ namespace MelreRex
                 }
 
                 var nameBytes = message.GetRange(i * 12 + 6, 12).ToArray();
-                var newName = System.Text.Encoding.GetEncoding("Latin1").GetString(nameBytes);
+                var newName = Encoding.GetEncoding("Latin1").GetString(nameBytes);
                 var currentSource = sourceOffset + i + 1;
                 if (currentSource >= Sources.Count)
                 {
@@ -618,9 +618,9 @@ namespace MelreRex
         private async Task UpdateDestinationInfo()
         {
             var message = Functions.GetInterrogateAllCrosspointsMessage(Level).ToArray();
-            var crosspointResponse = await SendMessageWithResponse(message);
+            await SendMessageWithResponse(message);
             var destinationMessage = Functions.GetInterrogateAllDestinationNamesMessage(Level).ToArray();
-            var destinationNameResponse = await SendMessageWithResponse(destinationMessage);
+            await SendMessageWithResponse(destinationMessage);
         }
 
         private Task UpdateSourceInfo()
